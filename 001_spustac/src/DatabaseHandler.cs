@@ -1,0 +1,204 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Configuration;
+using System.Data;
+using spustac;
+
+namespace spustac
+{
+    /// <summary>
+    /// Keeps one connection open for its whole lifetime, opened in the constructor.
+    /// </summary>
+    class DatabaseHandler
+    {
+        private SqlConnection conn;
+        private String connectionString;
+
+        public DatabaseHandler()
+        {
+            connectionString = Configuration.getConnectionString();
+
+            conn = new SqlConnection(connectionString);
+            // Opening here makes construction fail when the server is unreachable.
+            conn.Open();
+        }
+
+        public bool hasUserEnoughPoints(NewUser user, int limit)
+        {
+            int statesCount = 0;
+            SqlDataReader reader = null;
+            String query = "SELECT COUNT(cam.Id) as statesCount FROM CameraStates AS cam WHERE User_Id=@userId AND cam.stateTimestamp>=@firstState";
+
+            SqlCommand command = new SqlCommand(query, conn);
+            // A null user id or start time becomes DBNull; the comparison then matches no rows and
+            // the count is 0.
+            command.Parameters.AddWithValue("userId", (object)user.userId ?? DBNull.Value);
+            command.Parameters.AddWithValue("firstState", (object)user.firstState ?? DBNull.Value);
+            try
+            {
+                reader = command.ExecuteReader();
+
+                if (reader.Read())
+                {
+                    if (reader["statesCount"] != null)
+                    {
+                        statesCount = Convert.ToInt32(reader["statesCount"]);
+                    }
+
+                    // Tells whether enough camera states exist since firstState to build the
+                    // neutral face.
+                    if (statesCount >= limit)
+                    {
+                        return true;
+                    }
+                    else
+                    {
+                        return false;
+                    }
+                }
+                else
+                {
+                    return false;
+                }
+            }
+            catch(Exception e)
+            {
+                throw e;
+            }
+            finally
+            {
+                if (reader != null)
+                {
+                    reader.Close();
+                }
+            }
+        }
+
+        public List<NeutralStatePoints> getUserFacePointsForNeutralState(NewUser user, int limit)
+        {
+            List<NeutralStatePoints> neutralStatePoints = new List<NeutralStatePoints>();
+            int itemTypeCount = 0;
+            SqlDataReader reader = null;
+            // No ORDER BY, so rows are consumed in whatever order the server returns them; the
+            // grouping below assumes each state's 66 points arrive together and in point order.
+            String query = "SELECT x,y FROM CameraStates C INNER JOIN FacePoints F ON C.Id=F.CameraState_Id WHERE C.User_Id=@userId AND stateTimestamp >= @firstState";
+
+            try
+            {
+                // This check works on a copy of the reference, so a new connection made inside it
+                // is not kept.
+                ensureDbConnectionIsOk(conn);
+                    
+                SqlCommand command = new SqlCommand(query, conn);
+                command.Parameters.AddWithValue("userId", (object)user.userId ?? DBNull.Value);
+                command.Parameters.AddWithValue("firstState", (object)user.firstState ?? DBNull.Value);
+                    reader = command.ExecuteReader();
+                    NeutralStatePoints currentPoints = new NeutralStatePoints();
+                    while (reader.Read())
+                    {
+                        // Only the coordinates needed for the neutral face are kept; the index
+                        // within the block of 66 selects the point.
+                        if (itemTypeCount == 13) currentPoints.Point_13.x = Convert.ToInt32(reader["x"]);
+                        if (itemTypeCount == 19) currentPoints.Point_19.y = Convert.ToInt32(reader["y"]);                                
+                        if (itemTypeCount == 12) currentPoints.Point_12.x = Convert.ToInt32(reader["x"]);
+                        if (itemTypeCount == 24) currentPoints.Point_24.y = Convert.ToInt32(reader["y"]);
+                        if (itemTypeCount == 23) currentPoints.Point_23.x = Convert.ToInt32(reader["x"]);
+                        if (itemTypeCount == 14) currentPoints.Point_14.x = Convert.ToInt32(reader["x"]);
+                        if (itemTypeCount == 20) currentPoints.Point_20.y = Convert.ToInt32(reader["y"]);
+                        if (itemTypeCount == 15) currentPoints.Point_15.x = Convert.ToInt32(reader["x"]);
+                        if (itemTypeCount == 25) currentPoints.Point_25.y = Convert.ToInt32(reader["y"]);
+                        if (itemTypeCount == 26) currentPoints.Point_26.x = Convert.ToInt32(reader["x"]);
+                        if (itemTypeCount == 3)
+                        {
+                            currentPoints.Point_3.x = Convert.ToInt32(reader["x"]);
+                            currentPoints.Point_3.y = Convert.ToInt32(reader["y"]);
+                        }
+                        if (itemTypeCount == 4)
+                        {
+                            currentPoints.Point_4.x = Convert.ToInt32(reader["x"]);
+                            currentPoints.Point_4.y = Convert.ToInt32(reader["y"]);
+                        }
+                        if (itemTypeCount == 54) currentPoints.Point_54.y = Convert.ToInt32(reader["y"]);
+                        if (itemTypeCount == 55) currentPoints.Point_55.y = Convert.ToInt32(reader["y"]);
+                        itemTypeCount++;
+
+                        // 66 points make one camera state; a trailing incomplete state is dropped.
+                        if (itemTypeCount == 66)
+                        {
+                            neutralStatePoints.Add(currentPoints);
+                            itemTypeCount = 0;
+                            currentPoints = new NeutralStatePoints();
+                        }
+                    }
+            }
+            catch (Exception e)
+            {
+                throw e;
+            }
+            finally
+            {
+                if (reader != null)
+                {
+                    reader.Close();
+                }
+            }
+            
+            return neutralStatePoints;
+        }
+
+        public void insertNeutralStateForUser(NewUser user, NeutralState neutralState)
+        {
+            SqlCommand command = null;
+
+            // Stores the neutral-face measurements, stamped with local time.
+            String query = "INSERT into NeutralEmotionalStates (x_eyes, x_eyebrows, x_lips_corners, y_lips_bottom_top, y_lips_corner_top, y_lips_corner_bottom, y_eye_eyebrow, logTime, user_id_Id) ";
+            query += "VALUES (@x_eyes, @x_eyebrows, @x_lips_corners, @y_lips_bottom_top, @y_lips_corner_top, @y_lips_corner_bottom, @y_eye_eyebrow, @logTime, @user_id_Id)";
+            try
+            {
+                ensureDbConnectionIsOk(conn);
+
+                command = new SqlCommand(query, conn);
+                command.Parameters.AddWithValue("x_eyes", neutralState.x_eyes);
+                command.Parameters.AddWithValue("x_eyebrows", neutralState.x_eyebrows);
+                command.Parameters.AddWithValue("x_lips_corners", neutralState.x_lips_corners);
+                command.Parameters.AddWithValue("y_lips_bottom_top", neutralState.y_lips_bottom_top);
+                command.Parameters.AddWithValue("y_lips_corner_top", neutralState.y_lips_corner_top);
+                command.Parameters.AddWithValue("y_lips_corner_bottom", neutralState.y_lips_corner_bottom);
+                command.Parameters.AddWithValue("y_eye_eyebrow", neutralState.y_eye_eyebrow);
+                command.Parameters.AddWithValue("logTime", DateTime.Now);
+                command.Parameters.AddWithValue("user_id_Id", user.userId);
+
+                command.ExecuteNonQuery();
+            }
+            catch (Exception e)
+            {
+                throw e;
+            }        
+        }
+
+        /// <summary>
+        /// Reopens a closed connection; the parameter shadows the field, so replacing a null one
+        /// has no lasting effect.
+        /// </summary>
+        private void ensureDbConnectionIsOk(SqlConnection conn)
+        {
+            try
+            {
+                if (conn == null)
+                {
+                    conn = new SqlConnection(connectionString);
+                }
+
+                if (conn != null && conn.State != ConnectionState.Open)
+                {
+                    conn.Open();
+                }
+            }
+            catch (Exception e)
+            {
+                throw e;
+            }
+        }
+    }
+}
