@@ -60,6 +60,9 @@ namespace spustac
             logger.Debug("Neutral state calculation thread created successfully");
             logger.Debug("Going to create emotion sequences processor thread");
             dynamicsThread = new Thread(new ThreadStart(sequencesProcessor.startSequenceProcessing));
+            // Background threads end with the process, since stopStarter's Abort is not supported.
+            neutralStateThread.IsBackground = true;
+            dynamicsThread.IsBackground = true;
             logger.Debug("Emotion sequences processor thread created successfully");
 
             logger.Info("Going to start neutral state calculation thread");
@@ -179,7 +182,7 @@ namespace spustac
             try
             {
                 string input = DataConvertor.convertDbDataForLibSVM(facePoints);
-                emotionProbabilities = svm.getProbability(input);
+                emotionProbabilities = ProbabilityPredictor.getProbability(input);
                 logger.Debug("LibSVM method emotions: " + convertDoubleArrayToString(emotionProbabilities));
                 logger.Debug("Going to insert emotions from libSVM");
                 startDbHandler.saveEmotionsForCameraState(camState, emotionProbabilities, StarterDatabaseHandler.LIB_SVM);

@@ -2,6 +2,8 @@ using System.Text;
 using SVM;
 using System.IO;
 
+namespace SVMdll;
+
 public class ProbabilityPredictor
 {
     public static double[] getProbability(string data_val)
