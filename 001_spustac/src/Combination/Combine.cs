@@ -36,9 +36,7 @@ namespace spustac.Combination
             for (int i = 0; i < 7; i++)
             {
                 emotionNeuron[i] = new EmotionNode();
-                // svm is passed in the neuron position and neuron in the LibSvm position, so each
-                // receives the other's rescaling.
-                emotionNeuron[i].createNode(neutral[i], svm[i], neuron[i], i);
+                emotionNeuron[i].createNode(neutral[i], neuron[i], svm[i], i);
             }
 
             EasySumMethod easySum = new EasySumMethod();

@@ -77,6 +77,8 @@ namespace spustac.Combination
                 emoResult.emo1 = list[0].emoName;
                 emoResult.prob2 = list[1].value;
                 emoResult.emo2 = list[1].emoName;
+                emoResult.prob3 = 0;
+                emoResult.emo3 = "-";
                 return emoResult;
             }else{
                 // No clear agreement, so fall back to the highest mean score.
