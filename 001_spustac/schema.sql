@@ -68,9 +68,8 @@ CREATE TABLE EmotionSequence (
     User_Id INTEGER
 );
 
--- One row a property: inserting a property that is already there replaces its row.
 CREATE TABLE StarterAppStatus (
-    property TEXT PRIMARY KEY ON CONFLICT REPLACE,
+    property TEXT,
     property_value INTEGER,
     timestamp DATETIME
 );

@@ -50,6 +50,8 @@ namespace spustac.Tests
                 " VALUES (@x_eyes, @x_eyebrows, @x_lips_corners, @y_lips_bottom_top, @y_lips_corner_top, @y_lips_corner_bottom, @y_eye_eyebrow, @user)",
                 "@x_eyes", 40, "@x_eyebrows", 30, "@x_lips_corners", 60, "@y_lips_bottom_top", 18,
                 "@y_lips_corner_top", 6, "@y_lips_corner_bottom", 12, "@y_eye_eyebrow", 26, "@user", 1);
+            // a pass before the first camera state stores no second marker row later
+            new Starter().calculateNewCameraStates();
             DateTime now = DateTime.Now;
             int surprised = db.AddCameraState(1, now, TestDatabase.Face(browRaise: 8, mouthOpen: 10));
             int uncalibrated = db.AddCameraState(2, now.AddSeconds(1), TestDatabase.Face());
@@ -83,14 +85,22 @@ namespace spustac.Tests
         public void DynamicsStoresSequencesAndMergesTheSameEmotionWithinTwentySeconds()
         {
             TestDatabase db = new TestDatabase();
+            DynamicsThread dynamics = new DynamicsThread();
+            // a run before the first emotion stores a marker of 0, which the next run updates
+            dynamics.processEmotionSequences();
             DateTime start = DateTime.Today.AddHours(12);
             for (int i = 0; i < 20; i++)
             {
                 AddCombinedEmotion(db, start.AddSeconds(i), i < 10 ? "happiness" : "surprise");
             }
-            DynamicsThread dynamics = new DynamicsThread();
+            // another user's emotion comes in while the sequences are written: the next run takes it
+            db.AddCameraState(3, start.AddSeconds(21), new List<FacePoint>());
+            db.Execute("CREATE TRIGGER late AFTER INSERT ON EmotionSequence WHEN NEW.emotion='surprise' BEGIN" +
+                " INSERT INTO CombinedEmotions (first_emotion, first_probability, second_emotion, second_probability, third_emotion, third_probability, CameraState_Id)" +
+                " VALUES ('anger', 90, '-', 0, '-', 0, (SELECT max(Id) FROM CameraStates WHERE User_Id=3)); END");
 
             dynamics.processEmotionSequences();
+            db.Execute("DROP TRIGGER late");
             Assert.Equal(new object[] { "happiness", "surprise" }, db.Column("select emotion from EmotionSequence order by Id", "emotion"));
             Assert.Equal(new object[] { 1L, 0L }, db.Column("select finished from EmotionSequence order by Id", "finished"));
             Assert.Equal(new object[] { 20L }, db.Column("select property_value from StarterAppStatus where property='DYNAMICS_LAST_PROCESSED'", "property_value"));
@@ -101,9 +111,10 @@ namespace spustac.Tests
                 AddCombinedEmotion(db, start.AddSeconds(i), "surprise");
             }
             dynamics.processEmotionSequences();
-            Assert.Equal(2, db.Count("EmotionSequence"));
+            Assert.Equal(2, db.Count("EmotionSequence", "User_Id=1"));
             Assert.Equal(start.AddSeconds(30), Convert.ToDateTime(db.Column("select * from EmotionSequence where emotion='surprise'", "end").Single()));
-            Assert.Equal(new object[] { 26L }, db.Column("select property_value from StarterAppStatus where property='DYNAMICS_LAST_PROCESSED'", "property_value"));
+            Assert.Equal(new object[] { "anger" }, db.Column("select emotion from EmotionSequence where User_Id=3", "emotion"));
+            Assert.Equal(new object[] { 27L }, db.Column("select property_value from StarterAppStatus where property='DYNAMICS_LAST_PROCESSED'", "property_value"));
         }
 
         private static void AddCombinedEmotion(TestDatabase db, DateTime time, string emotion)

@@ -326,10 +326,10 @@ namespace spustac
             try
             {
                 ensureDbConnectionIsOk(conn);
-                // A value of 0 or less counts as no row and leads to an insert, so a stored 0
-                // would add a second row for the same property.
+                // A missing row reads as -1 too, so -1 is never inserted: storing it updates the
+                // row if there is one, and else leaves the table as it is.
                 int lastCameraState = getLastProcessedCameraState();
-                if (lastCameraState > 0)
+                if (lastCameraState >= 0 || lastProcessed < 0)
                 {
                     cmd = new SqlCommand(qUpdate, conn);
                 }

@@ -65,8 +65,9 @@ namespace spustac.Dynamics
         }
 
         // Method, which takes all combined emotions for given user, which are after lastProcessed emotion Id
+        // and not after processedUpTo
         // Method then returns sorted list where key is time when emotion was processed and value is StateEmotion with all 7 emotions
-        public SortedList<DateTime, StateEmotion> getCombinedEmotionsForUser(int user, int lastProcessed)
+        public SortedList<DateTime, StateEmotion> getCombinedEmotionsForUser(int user, int lastProcessed, int processedUpTo)
         {
             SortedList<DateTime, StateEmotion> emotions = new SortedList<DateTime, StateEmotion>();
             SqlDataReader emoReader = null;
@@ -77,9 +78,10 @@ namespace spustac.Dynamics
 
                 string comm = "SELECT e.*, c.User_Id, c.stateTimestamp FROM [TaldeRa_UserActivity].[dbo].[CombinedEmotions] e"
                 + " INNER JOIN [TaldeRa_UserActivity].[dbo].[CameraStates] c ON e.CameraState_Id = c.Id" +
-                " WHERE e.Id > @lastProcessed AND c.User_Id = @User_Id";
+                " WHERE e.Id > @lastProcessed AND e.Id <= @processedUpTo AND c.User_Id = @User_Id";
                 emoSelect = new SqlCommand(comm, conn);
                 emoSelect.Parameters.Add("@lastProcessed", System.Data.SqlDbType.Int).Value = lastProcessed;
+                emoSelect.Parameters.Add("@processedUpTo", System.Data.SqlDbType.Int).Value = processedUpTo;
                 emoSelect.Parameters.Add("@User_Id", System.Data.SqlDbType.Int).Value = user;
                 emoReader = emoSelect.ExecuteReader();
                 logger.Debug("command: " + emoSelect.CommandText);
@@ -358,9 +360,8 @@ namespace spustac.Dynamics
             {
                 ensureDbConnectionIsOk(this.conn);
                 int existingLastProcessed = retrieveLastProcessedCombinedEmotion();
-                // A stored value of 0 or -1 looks the same as a missing row, so those cases insert
-                // a new row instead of updating.
-                if (existingLastProcessed > 0)
+                // A missing row reads as -1, while a stored marker is 0 or an emotion Id.
+                if (existingLastProcessed >= 0)
                 {
                     cameraIdInsertOrUpdate = new SqlCommand(updateQuery, this.conn);
                 }

@@ -39,6 +39,10 @@ namespace spustac.Dynamics
         public void processEmotionSequences() {
             try
             {
+                // The newest emotion is taken before any user is read, and only emotions up to it
+                // are read, so an emotion inserted during this run is left for the next one.
+                int processedBefore = lastProcessed;
+                int processedUpTo = handler.getLastProcessedCombinedEmotion(processedBefore);
                 List<int> users = handler.getAllUsers(lastProcessed);
                 foreach (int user in users)
                 {
@@ -46,7 +50,7 @@ namespace spustac.Dynamics
 
                     // get all emotions ordered by timestamp for user from handler
                     logger.Debug("Getting all combined emotions for user");
-                    SortedList<DateTime, StateEmotion> userProcessedEmo = handler.getCombinedEmotionsForUser(user, lastProcessed);
+                    SortedList<DateTime, StateEmotion> userProcessedEmo = handler.getCombinedEmotionsForUser(user, lastProcessed, processedUpTo);
                     logger.Debug("Getting combined emotions successful");
                     // count last x  and get dominant emotion for each window
                     
@@ -65,10 +69,7 @@ namespace spustac.Dynamics
                 logger.Debug("Retrieving last processed combined emotion and inserting into database");
                 // The marker advances only after all users finish without error; if one throws,
                 // the catch skips the update and the next run reprocesses from the old marker.
-                int processedBefore = lastProcessed;
-                // The marker moves to the newest emotion in the table, including rows added during
-                // this run; rows added after a user's query are skipped in later runs.
-                lastProcessed = handler.getLastProcessedCombinedEmotion(processedBefore);
+                lastProcessed = processedUpTo;
                 logger.Debug("Last processed combined emotion: " + lastProcessed);
                 handler.insertOrUpdateLastProcessedCameraState(lastProcessed);
                 logger.Debug("Retrieving last processed combined emotion and inserting into database was successful");
