@@ -55,6 +55,8 @@ namespace spustac.Tests
             DateTime now = DateTime.Now;
             int surprised = db.AddCameraState(1, now, TestDatabase.Face(browRaise: 8, mouthOpen: 10));
             int uncalibrated = db.AddCameraState(2, now.AddSeconds(1), TestDatabase.Face());
+            // a frame without face points fails all three methods, and the pass goes on
+            int faceless = db.AddCameraState(1, now.AddSeconds(1), new List<FacePoint>());
             int neutral = db.AddCameraState(1, now.AddSeconds(2), TestDatabase.Face());
 
             new Starter().calculateNewCameraStates();
@@ -68,6 +70,7 @@ namespace spustac.Tests
                 Assert.Equal(1, db.Count("CombinedEmotions", "CameraState_Id=@state", "@state", state));
             }
             Assert.Equal(0, db.Count("Emotions", "cam_state_id_Id=@state", "@state", uncalibrated));
+            Assert.Equal(0, db.Count("Emotions", "cam_state_id_Id=@state", "@state", faceless));
             Assert.Equal(100.0, db.Column("select surprise from Emotions where method_id_Id=1 and cam_state_id_Id=@state", "surprise", "@state", surprised).Single());
             Assert.All(db.Column("select anger+disgust+fear+happiness+sadness+surprise as total from Emotions where method_id_Id=3", "total"),
                 total => Assert.Equal(1.0, Convert.ToDouble(total), 9));

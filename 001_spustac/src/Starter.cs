@@ -151,18 +151,16 @@ namespace spustac
         }
 
         /// <summary>
-        /// Returns null when classifying or saving fails; a failed save also discards probabilities
-        /// already computed.
+        /// Returns null when converting, classifying or saving fails; a failed save also discards
+        /// probabilities already computed.
         /// </summary>
         private double[] calculateUsingNeuralNetwork(CameraState camState, List<FacePoint> facePoints)
         {
             double[] emotionProbabilities = null;
             logger.Debug("Calcualting emotions using neural network for cameraStateId: " + camState.cameraStateId);
-            // Conversion sits outside the try, so a failure here escapes to
-            // calculateNewCameraStates and stops the pass.
-            double[] input = DataConvertor.convertDbDataForNeuralNetwork(facePoints);
             try
             {
+                double[] input = DataConvertor.convertDbDataForNeuralNetwork(facePoints);
                 emotionProbabilities = neuralNetwork.classifyInputData(input);
                 logger.Debug("Neural network method emotions: "+convertDoubleArrayToString(emotionProbabilities));
                 logger.Debug("Going to insert emotions from Neural network");
