@@ -80,9 +80,9 @@ namespace spustac
             List<NeutralStatePoints> neutralStatePoints = new List<NeutralStatePoints>();
             int itemTypeCount = 0;
             SqlDataReader reader = null;
-            // No ORDER BY, so rows are consumed in whatever order the server returns them; the
-            // grouping below assumes each state's 66 points arrive together and in point order.
-            String query = "SELECT x,y FROM CameraStates C INNER JOIN FacePoints F ON C.Id=F.CameraState_Id WHERE C.User_Id=@userId AND stateTimestamp >= @firstState";
+            // Ordered by state and then by point, which the camera client inserts in point order,
+            // so the grouping below gets each state's 66 points together and in point order.
+            String query = "SELECT x,y FROM CameraStates C INNER JOIN FacePoints F ON C.Id=F.CameraState_Id WHERE C.User_Id=@userId AND stateTimestamp >= @firstState ORDER BY C.Id, F.Id";
 
             try
             {

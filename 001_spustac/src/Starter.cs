@@ -128,9 +128,8 @@ namespace spustac
             double[] svmEmotions;
             double[] neuralEmotions;
             double[] neutralEmotions;
-            // Iterates in the order the query returns rows; the id is advanced for every state,
-            // including skipped ones, so the stored value is the last row seen, not necessarily
-            // the highest id.
+            // Iterates in id order; the id is advanced for every state, including skipped ones,
+            // so the stored value is the highest id seen.
             foreach (CameraState camState in newCameraStates)
             {
                 if (usersWithNeutralState.Contains(camState.userId))

@@ -42,11 +42,11 @@ namespace spustac
 
             SqlDataReader reader = null;
             // Any exception, including one from ExecuteReader, is rethrown to the caller.
-            SqlCommand cmd = new SqlCommand("SELECT * FROM CameraStates c WHERE c.Id >@lastProcessed", conn);
+            SqlCommand cmd = new SqlCommand("SELECT * FROM CameraStates c WHERE c.Id >@lastProcessed ORDER BY c.Id", conn);
             try
             {
                 ensureDbConnectionIsOk(conn);
-                cmd = new SqlCommand("SELECT * FROM CameraStates c WHERE c.Id >@lastProcessed", conn);
+                cmd = new SqlCommand("SELECT * FROM CameraStates c WHERE c.Id >@lastProcessed ORDER BY c.Id", conn);
                 cmd.Parameters.AddWithValue("@lastProcessed", lastProcessedCameraState);
                 
                 reader = cmd.ExecuteReader();
@@ -103,8 +103,7 @@ namespace spustac
         }
 
         /// <summary>
-        /// Takes the first row the query returns; with no ORDER BY that is not guaranteed to be the
-        /// earliest timestamp. With no row, reading the column throws.
+        /// Takes the earliest timestamp. With no row, reading the column throws.
         /// </summary>
         private DateTime getFirstCameraStateForUser(int lastProcessedCameraState, int userId)
         {
@@ -113,7 +112,7 @@ namespace spustac
             try
             {
                 ensureDbConnectionIsOk(conn);
-                cmd = new SqlCommand("SELECT (User_id), stateTimestamp FROM CameraStates c WHERE c.Id >@lastProcessed AND c.User_Id=@userId", conn);
+                cmd = new SqlCommand("SELECT (User_id), stateTimestamp FROM CameraStates c WHERE c.Id >@lastProcessed AND c.User_Id=@userId ORDER BY c.stateTimestamp", conn);
                 cmd.Parameters.AddWithValue("@lastProcessed", lastProcessedCameraState);
                 cmd.Parameters.AddWithValue("@userId", userId);
 
@@ -172,7 +171,7 @@ namespace spustac
             try
             {
                 ensureDbConnectionIsOk(conn);
-                cmd = new SqlCommand("select * from Facepoints where CameraState_Id=@cameraStateId", conn);
+                cmd = new SqlCommand("select * from Facepoints where CameraState_Id=@cameraStateId ORDER BY Id", conn);
                 cmd.Parameters.AddWithValue("@cameraStateId", cameraStateId);
                 reader = cmd.ExecuteReader();
                 while (reader.Read())
