@@ -35,6 +35,12 @@ namespace spustac.Tests
             Assert.Equal(0, wide[3]);
 
             Assert.Equal(surprised, NeutralStateMethod(TestDatabase.Face(browRaise: 6, mouthOpen: 3, scale: 2)));
+
+            // lip corners drawn in by a pixel each: 2 of the 7 units of sadness
+            List<FacePoint> narrow = TestDatabase.Face();
+            narrow[3].x++;
+            narrow[4].x--;
+            Assert.Equal(200.0 / 7, NeutralStateMethod(narrow)[2], 9);
         }
 
         // classifier order: anger, disgust, fear, happiness, sadness, surprise

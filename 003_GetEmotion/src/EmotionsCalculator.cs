@@ -145,8 +145,8 @@ namespace GetEmotion
         {
             //metrics
             //LipsCornerBot < neutralLCB, LipsCornerTop > neutralLCT, LipsOutCornerX < neutralLOX
-            double sadness = LipsCornerBotY_neutral + LipsCornerTopY_actual + LipsOutCornerX_actual -
-                (LipsCornerBotY_actual + LipsCornerTopY_neutral + LipsOutCornerX_neutral);
+            double sadness = LipsCornerBotY_neutral + LipsCornerTopY_actual + LipsOutCornerX_neutral -
+                (LipsCornerBotY_actual + LipsCornerTopY_neutral + LipsOutCornerX_actual);
             // Only 7 units of change reach 100 percent, the smallest divisor of all the emotions.
             // For example, 3.5 units gives 50.
             sadness = (100 * sadness) / 7;
