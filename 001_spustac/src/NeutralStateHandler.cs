@@ -32,16 +32,14 @@ namespace spustac
 
         public void addNewUserToList(NewUser user)
         {            
-            // The check runs outside the lock, so two concurrent calls for the same user can both
-            // pass it and add the user twice.
-            if (!usersToCalculateIds.Contains(user.userId))
+            lock (lockObj)
             {
-                lock (lockObj)
-                {                    
+                if (!usersToCalculateIds.Contains(user.userId))
+                {
                     usersToCalculate.Add(user);
                     usersToCalculateIds.Add(user.userId);
+                    logger.Debug("New user added for neutral state calculation with Id: " + user.userId);
                 }
-                logger.Debug("New user added for neutral state calculation with Id: " + user.userId); 
             }
         }
 
@@ -62,7 +60,12 @@ namespace spustac
             try
             {
                 // all users, which are calculated to neutral state will be checked in this run, so neutral state for all of them will be testing
-                foreach (NewUser user in usersToCalculate.ToList())
+                List<NewUser> users;
+                lock (lockObj)
+                {
+                    users = usersToCalculate.ToList();
+                }
+                foreach (NewUser user in users)
                 {
                     // An expired user is removed but still checked in this pass, so its neutral
                     // state can still be calculated once.
