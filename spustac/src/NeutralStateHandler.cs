@@ -120,78 +120,76 @@ namespace spustac
                 }   
 
                 int [] x_eyesArr = new int[userPoints.Count];
-                int [] x_eyebrowsArr = new int[userPoints.Count];
+                int [] x_lips_cornersArr = new int[userPoints.Count];
                 int [] y_lips_bottom_top = new int[userPoints.Count];
-                int[] y_detection = new int[userPoints.Count];
-                int[] y_LBE_EPS_detection = new int[userPoints.Count];
                 int[] y_lips_corner_top = new int[userPoints.Count];
-                int[] x_mouth_opening = new int[userPoints.Count];
+                int[] y_lips_corner_bottom = new int[userPoints.Count];
+                int[] y_eye_eyebrow = new int[userPoints.Count];
+                int[] x_eyebrowsArr = new int[userPoints.Count];
                 logger.Debug(">>>>>>>>>>>>>>> Before first FOR cycle");
                 for (int i = 0; i < userPoints.Count; i++)
                 {
                     x_eyesArr[i] = userPoints[i].Point_26.x - userPoints[i].Point_23.x;                              
-                    x_eyebrowsArr[i] = userPoints[i].Point_4.x - userPoints[i].Point_3.x;
+                    x_lips_cornersArr[i] = userPoints[i].Point_4.x - userPoints[i].Point_3.x;
                     y_lips_bottom_top[i] = userPoints[i].Point_55.y - userPoints[i].Point_54.y;                    
                     // Integer division truncates each midpoint, e.g. y values 101 and 104 give
                     // 102.
-                    y_detection[i] = (userPoints[i].Point_4.y + userPoints[i].Point_3.y) / 2 - userPoints[i].Point_54.y;              
-                    y_LBE_EPS_detection[i] = userPoints[i].Point_55.y - (userPoints[i].Point_4.y + userPoints[i].Point_3.y) / 2;                   
-                    y_lips_corner_top[i] = (userPoints[i].Point_24.y + userPoints[i].Point_25.y) / 2 - (userPoints[i].Point_19.y + userPoints[i].Point_20.y) / 2;
-                    x_mouth_opening[i] = userPoints[i].Point_14.x - userPoints[i].Point_13.x;
+                    y_lips_corner_top[i] = (userPoints[i].Point_4.y + userPoints[i].Point_3.y) / 2 - userPoints[i].Point_54.y;              
+                    y_lips_corner_bottom[i] = userPoints[i].Point_55.y - (userPoints[i].Point_4.y + userPoints[i].Point_3.y) / 2;                   
+                    y_eye_eyebrow[i] = (userPoints[i].Point_24.y + userPoints[i].Point_25.y) / 2 - (userPoints[i].Point_19.y + userPoints[i].Point_20.y) / 2;
+                    x_eyebrowsArr[i] = userPoints[i].Point_14.x - userPoints[i].Point_13.x;
                 }
                 logger.Debug(">>>>>>>>>>>>>>> After first FOR cycle");
                 logger.Debug(">>>>>>>>>>>>>>> Before sorting");
                 Array.Sort(x_eyesArr);
-                Array.Sort(x_eyebrowsArr);
+                Array.Sort(x_lips_cornersArr);
                 Array.Sort(y_lips_bottom_top);
-                Array.Sort(y_detection);
-                Array.Sort(y_LBE_EPS_detection);
                 Array.Sort(y_lips_corner_top);
-                Array.Sort(x_mouth_opening);
+                Array.Sort(y_lips_corner_bottom);
+                Array.Sort(y_eye_eyebrow);
+                Array.Sort(x_eyebrowsArr);
                 logger.Debug(">>>>>>>>>>>>>>> After sorting");
 
                 // Trimmed mean: after sorting, 10 lowest and 10 highest values are dropped; with
                 // 90 states, indices 10 to 79 give 70 values averaged.
-                int x = 20; // number of extreme values left out of the average, half of them from each end of the sorted array
+                int trimmedCount = 20; // number of extreme values left out of the average, half of them from each end of the sorted array
                 double x_eyes = 0; // w1
-                double x_eyebrows = 0; // w2
+                double x_lips_corners = 0; // w2
                 double y_lips_bottom_top_final = 0; // W3
-                double y_detection_final = 0; // w4
-                double y_LBE_EPS_detection_final = 0; //W5
-                double y_lips_corner_top_final = 0; //w7
-                double x_mouth_opening_final = 0; //w6
+                double y_lips_corner_top_final = 0; // w4
+                double y_lips_corner_bottom_final = 0; //W5
+                double y_eye_eyebrow_final = 0; //w7
+                double x_eyebrows = 0; //w6
                 logger.Debug(">>>>>>>>>>>>>>>>> Before second FOR cycle");
                 // Each array is sorted on its own, so a trimmed index can come from a different
                 // frame for each measure.
-                for (int i = x / 2; i < userPoints.Count - (x / 2); i++)
+                for (int i = trimmedCount / 2; i < userPoints.Count - (trimmedCount / 2); i++)
                 {                    
-                    x_mouth_opening_final += x_mouth_opening[i];
+                    x_eyebrows += x_eyebrowsArr[i];
                     x_eyes += x_eyesArr[i];
-                    x_eyebrows += x_eyebrowsArr[i];                    
-                    y_detection_final += y_detection[i];
-                    y_lips_bottom_top_final += y_lips_bottom_top[i];
-                    y_LBE_EPS_detection_final += y_LBE_EPS_detection[i];
+                    x_lips_corners += x_lips_cornersArr[i];                    
                     y_lips_corner_top_final += y_lips_corner_top[i];
+                    y_lips_bottom_top_final += y_lips_bottom_top[i];
+                    y_lips_corner_bottom_final += y_lips_corner_bottom[i];
+                    y_eye_eyebrow_final += y_eye_eyebrow[i];
                 }
                 logger.Debug(">>>>>>>>>>>>>>>> After second FOR cycle");
-                x_eyes /= Convert.ToDouble(userPoints.Count - x);               
-                x_eyebrows /= Convert.ToDouble(userPoints.Count - x);                               
-                y_detection_final /= Convert.ToDouble(userPoints.Count - x);
-                y_lips_bottom_top_final /= Convert.ToDouble(userPoints.Count - x);
-                y_LBE_EPS_detection_final /= Convert.ToDouble(userPoints.Count - x);
-                y_lips_corner_top_final /= Convert.ToDouble(userPoints.Count - x);
-                x_mouth_opening_final /= Convert.ToDouble(userPoints.Count - x);
+                x_eyes /= userPoints.Count - trimmedCount;               
+                x_lips_corners /= userPoints.Count - trimmedCount;                               
+                y_lips_corner_top_final /= userPoints.Count - trimmedCount;
+                y_lips_bottom_top_final /= userPoints.Count - trimmedCount;
+                y_lips_corner_bottom_final /= userPoints.Count - trimmedCount;
+                y_eye_eyebrow_final /= userPoints.Count - trimmedCount;
+                x_eyebrows /= userPoints.Count - trimmedCount;
 
                 NeutralState state = new NeutralState();
-                // The fields are stored under different names than the measures they come from;
-                // the database columns receive these mapped values.
-                state.x_eyebrows = x_mouth_opening_final;
+                state.x_eyebrows = x_eyebrows;
                 state.x_eyes = x_eyes;
-                state.x_lips_corners = x_eyebrows;
-                state.y_eye_eyebrow = y_lips_corner_top_final;
+                state.x_lips_corners = x_lips_corners;
+                state.y_eye_eyebrow = y_eye_eyebrow_final;
                 state.y_lips_bottom_top = y_lips_bottom_top_final;
-                state.y_lips_corner_bottom = y_LBE_EPS_detection_final;
-                state.y_lips_corner_top = y_detection_final;
+                state.y_lips_corner_bottom = y_lips_corner_bottom_final;
+                state.y_lips_corner_top = y_lips_corner_top_final;
 
                
                 logger.Debug("Inserting neutral state for user " + user.userId + " into database");
