@@ -93,9 +93,8 @@ namespace spustac.Dynamics
                     StateEmotion actualState = new StateEmotion();
                     // Rows are keyed by camera state timestamp, so two emotions with the same
                     // timestamp collapse to the first one read.
-                    DateTime time = new DateTime();
+                    DateTime time = Convert.ToDateTime(emoReader["stateTimestamp"]);
                     actualState.user_id = user;
-                    time = Convert.ToDateTime(emoReader["stateTimestamp"]);
                     string first = Convert.ToString(emoReader["first_emotion"]);
                     string second = Convert.ToString(emoReader["second_emotion"]);
                     string third = Convert.ToString(emoReader["third_emotion"]);
@@ -319,7 +318,7 @@ namespace spustac.Dynamics
             // Returns 0 when no rows exist at or above processedBefore, and this 0 is then stored
             // as the new marker.
             int last = 0;
-            SqlDataReader cameraIds = null;
+            SqlDataReader emotionIds = null;
             SqlCommand lastIdSelect = null;
             try
             {
@@ -328,12 +327,12 @@ namespace spustac.Dynamics
                 // below processedBefore while that row exists.
                 lastIdSelect = new SqlCommand("select * from CombinedEmotions where Id >= @processedBefore ORDER BY(Id) DESC", conn);
                 lastIdSelect.Parameters.Add("@processedBefore", System.Data.SqlDbType.Int).Value = processedBefore;
-                cameraIds = lastIdSelect.ExecuteReader();
+                emotionIds = lastIdSelect.ExecuteReader();
                 logger.Debug(">>>>>>>>>>>> Before read of processed combined emotions Id");
-                if (cameraIds.Read())
+                if (emotionIds.Read())
                 {
                     logger.Debug(">>>>>>>>>>>> Getting last processed combined emotions Id");
-                    last = Convert.ToInt32(cameraIds["Id"]);
+                    last = Convert.ToInt32(emotionIds["Id"]);
                     
                 }
             }
@@ -342,18 +341,18 @@ namespace spustac.Dynamics
                 throw ex;
             }
             finally {
-                if (cameraIds != null)
+                if (emotionIds != null)
                 {
-                    cameraIds.Close();
+                    emotionIds.Close();
                 }
             }
             return last;
         }
 
         // Method, which updates lastProccessed combined emotion Id after processing dynamics
-        public void insertOrUpdateLastProcessedCameraState(int lastProcessed)
+        public void insertOrUpdateLastProcessedCombinedEmotion(int lastProcessed)
         {                    
-            SqlCommand cameraIdInsertOrUpdate = null;
+            SqlCommand lastProcessedInsertOrUpdate = null;
             string insertQuery = "INSERT INTO StarterAppStatus (property, property_value, timestamp) VALUES ('DYNAMICS_LAST_PROCESSED', @lastProcessed, CURRENT_TIMESTAMP)";
             string updateQuery = "UPDATE StarterAppStatus SET property_value=@lastProcessed, timestamp=CURRENT_TIMESTAMP WHERE property='DYNAMICS_LAST_PROCESSED'";
             try
@@ -363,14 +362,14 @@ namespace spustac.Dynamics
                 // A missing row reads as -1, while a stored marker is 0 or an emotion Id.
                 if (existingLastProcessed >= 0)
                 {
-                    cameraIdInsertOrUpdate = new SqlCommand(updateQuery, this.conn);
+                    lastProcessedInsertOrUpdate = new SqlCommand(updateQuery, this.conn);
                 }
                 else
                 {
-                    cameraIdInsertOrUpdate = new SqlCommand(insertQuery, this.conn);
+                    lastProcessedInsertOrUpdate = new SqlCommand(insertQuery, this.conn);
                 }
-                cameraIdInsertOrUpdate.Parameters.Add("@lastProcessed", System.Data.SqlDbType.Int).Value = lastProcessed;
-                cameraIdInsertOrUpdate.ExecuteNonQuery();
+                lastProcessedInsertOrUpdate.Parameters.Add("@lastProcessed", System.Data.SqlDbType.Int).Value = lastProcessed;
+                lastProcessedInsertOrUpdate.ExecuteNonQuery();
             }
             catch (Exception ex)
             {

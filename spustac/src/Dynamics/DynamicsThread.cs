@@ -41,8 +41,7 @@ namespace spustac.Dynamics
             {
                 // The newest emotion is taken before any user is read, and only emotions up to it
                 // are read, so an emotion inserted during this run is left for the next one.
-                int processedBefore = lastProcessed;
-                int processedUpTo = handler.getLastProcessedCombinedEmotion(processedBefore);
+                int processedUpTo = handler.getLastProcessedCombinedEmotion(lastProcessed);
                 List<int> users = handler.getAllUsers(lastProcessed);
                 foreach (int user in users)
                 {
@@ -71,7 +70,7 @@ namespace spustac.Dynamics
                 // the catch skips the update and the next run reprocesses from the old marker.
                 lastProcessed = processedUpTo;
                 logger.Debug("Last processed combined emotion: " + lastProcessed);
-                handler.insertOrUpdateLastProcessedCameraState(lastProcessed);
+                handler.insertOrUpdateLastProcessedCombinedEmotion(lastProcessed);
                 logger.Debug("Retrieving last processed combined emotion and inserting into database was successful");
             }
             catch (Exception ex) {
