@@ -31,10 +31,8 @@ namespace spustac
             String query = "SELECT COUNT(cam.Id) as statesCount FROM CameraStates AS cam WHERE User_Id=@userId AND cam.stateTimestamp>=@firstState";
 
             SqlCommand command = new SqlCommand(query, conn);
-            // A null user id or start time becomes DBNull; the comparison then matches no rows and
-            // the count is 0.
-            command.Parameters.AddWithValue("userId", (object)user.userId ?? DBNull.Value);
-            command.Parameters.AddWithValue("firstState", (object)user.firstState ?? DBNull.Value);
+            command.Parameters.AddWithValue("userId", user.userId);
+            command.Parameters.AddWithValue("firstState", user.firstState);
             try
             {
                 reader = command.ExecuteReader();
@@ -91,8 +89,8 @@ namespace spustac
                 ensureDbConnectionIsOk(conn);
                     
                 SqlCommand command = new SqlCommand(query, conn);
-                command.Parameters.AddWithValue("userId", (object)user.userId ?? DBNull.Value);
-                command.Parameters.AddWithValue("firstState", (object)user.firstState ?? DBNull.Value);
+                command.Parameters.AddWithValue("userId", user.userId);
+                command.Parameters.AddWithValue("firstState", user.firstState);
                     reader = command.ExecuteReader();
                     NeutralStatePoints currentPoints = new NeutralStatePoints();
                     while (reader.Read())

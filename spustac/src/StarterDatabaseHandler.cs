@@ -42,7 +42,7 @@ namespace spustac
 
             SqlDataReader reader = null;
             // Any exception, including one from ExecuteReader, is rethrown to the caller.
-            SqlCommand cmd = new SqlCommand("SELECT * FROM CameraStates c WHERE c.Id >@lastProcessed ORDER BY c.Id", conn);
+            SqlCommand cmd = null;
             try
             {
                 ensureDbConnectionIsOk(conn);
