@@ -76,7 +76,7 @@ namespace spustac
         public List<NeutralStatePoints> getUserFacePointsForNeutralState(NewUser user, int limit)
         {
             List<NeutralStatePoints> neutralStatePoints = new List<NeutralStatePoints>();
-            int itemTypeCount = 0;
+            int pointIndex = 0;
             SqlDataReader reader = null;
             // Ordered by state and then by point, which the camera client inserts in point order,
             // so the grouping below gets each state's 66 points together and in point order.
@@ -97,35 +97,35 @@ namespace spustac
                     {
                         // Only the coordinates needed for the neutral face are kept; the index
                         // within the block of 66 selects the point.
-                        if (itemTypeCount == 13) currentPoints.Point_13.x = Convert.ToInt32(reader["x"]);
-                        if (itemTypeCount == 19) currentPoints.Point_19.y = Convert.ToInt32(reader["y"]);                                
-                        if (itemTypeCount == 12) currentPoints.Point_12.x = Convert.ToInt32(reader["x"]);
-                        if (itemTypeCount == 24) currentPoints.Point_24.y = Convert.ToInt32(reader["y"]);
-                        if (itemTypeCount == 23) currentPoints.Point_23.x = Convert.ToInt32(reader["x"]);
-                        if (itemTypeCount == 14) currentPoints.Point_14.x = Convert.ToInt32(reader["x"]);
-                        if (itemTypeCount == 20) currentPoints.Point_20.y = Convert.ToInt32(reader["y"]);
-                        if (itemTypeCount == 15) currentPoints.Point_15.x = Convert.ToInt32(reader["x"]);
-                        if (itemTypeCount == 25) currentPoints.Point_25.y = Convert.ToInt32(reader["y"]);
-                        if (itemTypeCount == 26) currentPoints.Point_26.x = Convert.ToInt32(reader["x"]);
-                        if (itemTypeCount == 3)
+                        if (pointIndex == 13) currentPoints.Point_13.x = Convert.ToInt32(reader["x"]);
+                        if (pointIndex == 19) currentPoints.Point_19.y = Convert.ToInt32(reader["y"]);                                
+                        if (pointIndex == 12) currentPoints.Point_12.x = Convert.ToInt32(reader["x"]);
+                        if (pointIndex == 24) currentPoints.Point_24.y = Convert.ToInt32(reader["y"]);
+                        if (pointIndex == 23) currentPoints.Point_23.x = Convert.ToInt32(reader["x"]);
+                        if (pointIndex == 14) currentPoints.Point_14.x = Convert.ToInt32(reader["x"]);
+                        if (pointIndex == 20) currentPoints.Point_20.y = Convert.ToInt32(reader["y"]);
+                        if (pointIndex == 15) currentPoints.Point_15.x = Convert.ToInt32(reader["x"]);
+                        if (pointIndex == 25) currentPoints.Point_25.y = Convert.ToInt32(reader["y"]);
+                        if (pointIndex == 26) currentPoints.Point_26.x = Convert.ToInt32(reader["x"]);
+                        if (pointIndex == 3)
                         {
                             currentPoints.Point_3.x = Convert.ToInt32(reader["x"]);
                             currentPoints.Point_3.y = Convert.ToInt32(reader["y"]);
                         }
-                        if (itemTypeCount == 4)
+                        if (pointIndex == 4)
                         {
                             currentPoints.Point_4.x = Convert.ToInt32(reader["x"]);
                             currentPoints.Point_4.y = Convert.ToInt32(reader["y"]);
                         }
-                        if (itemTypeCount == 54) currentPoints.Point_54.y = Convert.ToInt32(reader["y"]);
-                        if (itemTypeCount == 55) currentPoints.Point_55.y = Convert.ToInt32(reader["y"]);
-                        itemTypeCount++;
+                        if (pointIndex == 54) currentPoints.Point_54.y = Convert.ToInt32(reader["y"]);
+                        if (pointIndex == 55) currentPoints.Point_55.y = Convert.ToInt32(reader["y"]);
+                        pointIndex++;
 
                         // 66 points make one camera state; a trailing incomplete state is dropped.
-                        if (itemTypeCount == 66)
+                        if (pointIndex == 66)
                         {
                             neutralStatePoints.Add(currentPoints);
-                            itemTypeCount = 0;
+                            pointIndex = 0;
                             currentPoints = new NeutralStatePoints();
                         }
                     }
