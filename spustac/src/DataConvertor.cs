@@ -53,40 +53,40 @@ namespace spustac
         /// </summary>
         public static ActualStatePoints convertDbDataForNeutralStateMethod(List<FacePoint> facePoints)
         {
-            ActualStatePoints findDynamics = new ActualStatePoints();
+            ActualStatePoints actualPoints = new ActualStatePoints();
 
-            findDynamics.Point_3_x = facePoints.ElementAt(3).x;
-            findDynamics.Point_3_y = facePoints.ElementAt(3).y;
+            actualPoints.Point_3_x = facePoints.ElementAt(3).x;
+            actualPoints.Point_3_y = facePoints.ElementAt(3).y;
 
-            findDynamics.Point_4_x = facePoints.ElementAt(4).x;
-            findDynamics.Point_4_y = facePoints.ElementAt(4).y;
+            actualPoints.Point_4_x = facePoints.ElementAt(4).x;
+            actualPoints.Point_4_y = facePoints.ElementAt(4).y;
 
 
-            findDynamics.Point_12_x = facePoints.ElementAt(12).x;
+            actualPoints.Point_12_x = facePoints.ElementAt(12).x;
 
-            findDynamics.Point_13_x = facePoints.ElementAt(13).x;
+            actualPoints.Point_13_x = facePoints.ElementAt(13).x;
 
-            findDynamics.Point_14_x = facePoints.ElementAt(14).x;
+            actualPoints.Point_14_x = facePoints.ElementAt(14).x;
 
-            findDynamics.Point_15_x = facePoints.ElementAt(15).x;
+            actualPoints.Point_15_x = facePoints.ElementAt(15).x;
 
-            findDynamics.Point_19_y = facePoints.ElementAt(19).y;
+            actualPoints.Point_19_y = facePoints.ElementAt(19).y;
 
-            findDynamics.Point_20_y = facePoints.ElementAt(20).y;
+            actualPoints.Point_20_y = facePoints.ElementAt(20).y;
 
-            findDynamics.Point_23_x = facePoints.ElementAt(23).x;
+            actualPoints.Point_23_x = facePoints.ElementAt(23).x;
 
-            findDynamics.Point_24_y = facePoints.ElementAt(24).y;
+            actualPoints.Point_24_y = facePoints.ElementAt(24).y;
 
-            findDynamics.Point_25_y = facePoints.ElementAt(25).y;
+            actualPoints.Point_25_y = facePoints.ElementAt(25).y;
 
-            findDynamics.Point_26_x = facePoints.ElementAt(26).x;
+            actualPoints.Point_26_x = facePoints.ElementAt(26).x;
 
-            findDynamics.Point_54_y = facePoints.ElementAt(54).y;
+            actualPoints.Point_54_y = facePoints.ElementAt(54).y;
 
-            findDynamics.Point_55_y = facePoints.ElementAt(55).y;
+            actualPoints.Point_55_y = facePoints.ElementAt(55).y;
 
-            return findDynamics;
+            return actualPoints;
         }
     }
 }
