@@ -27,7 +27,7 @@ namespace spustac.Dynamics
 
             for (int i = 0; i < series.Count(); i++)
             {
-                StateEmotion averageForAllPeriods = new StateEmotion();
+                StateEmotion averageForPeriod = new StateEmotion();
                 EmotionSequence sequence = new EmotionSequence();
                 // skipping first run iterations
                 if (i < period - 1)
@@ -36,47 +36,47 @@ namespace spustac.Dynamics
                 }
                 for (int j = i; j > i - period; j--)
                 {
-                   averageForAllPeriods.angerScore += series.Values[j].angerScore;
-                   averageForAllPeriods.disgustScore += series.Values[j].disgustScore;
-                   averageForAllPeriods.exhaustionScore += series.Values[j].exhaustionScore;
-                   averageForAllPeriods.fearScore += series.Values[j].fearScore;
-                   averageForAllPeriods.happinessScore += series.Values[j].happinessScore;
-                   averageForAllPeriods.sadnessScore += series.Values[j].sadnessScore;
-                   averageForAllPeriods.surpriseScore += series.Values[j].surpriseScore;
-                   averageForAllPeriods.totalStateCount++;
+                   averageForPeriod.angerScore += series.Values[j].angerScore;
+                   averageForPeriod.disgustScore += series.Values[j].disgustScore;
+                   averageForPeriod.exhaustionScore += series.Values[j].exhaustionScore;
+                   averageForPeriod.fearScore += series.Values[j].fearScore;
+                   averageForPeriod.happinessScore += series.Values[j].happinessScore;
+                   averageForPeriod.sadnessScore += series.Values[j].sadnessScore;
+                   averageForPeriod.surpriseScore += series.Values[j].surpriseScore;
+                   averageForPeriod.totalStateCount++;
                 }
                 // calculate average for period
-               averageForAllPeriods.angerScore = averageForAllPeriods.angerScore / period;
-               averageForAllPeriods.disgustScore = averageForAllPeriods.disgustScore / period;
-               averageForAllPeriods.exhaustionScore = averageForAllPeriods.exhaustionScore / period;
-               averageForAllPeriods.fearScore = averageForAllPeriods.fearScore / period;
-               averageForAllPeriods.happinessScore = averageForAllPeriods.happinessScore / period;
-               averageForAllPeriods.sadnessScore = averageForAllPeriods.sadnessScore / period;
-               averageForAllPeriods.surpriseScore = averageForAllPeriods.surpriseScore / period;
+               averageForPeriod.angerScore = averageForPeriod.angerScore / period;
+               averageForPeriod.disgustScore = averageForPeriod.disgustScore / period;
+               averageForPeriod.exhaustionScore = averageForPeriod.exhaustionScore / period;
+               averageForPeriod.fearScore = averageForPeriod.fearScore / period;
+               averageForPeriod.happinessScore = averageForPeriod.happinessScore / period;
+               averageForPeriod.sadnessScore = averageForPeriod.sadnessScore / period;
+               averageForPeriod.surpriseScore = averageForPeriod.surpriseScore / period;
                  
                 // Adjacent windows overlap, so the sequence times overlap until
                 // filterEmotionSequences merges them.
                 sequence.from = series.Keys[i - period + 1];
                 sequence.to = series.Keys[i];
-                sequence.averageForSequence = averageForAllPeriods;
-                sequence.dominantEmotion = getDominantEmotion(averageForAllPeriods);
+                sequence.averageForSequence = averageForPeriod;
+                sequence.dominantEmotion = getDominantEmotion(averageForPeriod);
                 sequences.Add(sequence);
             }
             sequences = filterEmotionSequences(sequences);
             return sequences;
         }
 
-        private static String getDominantEmotion(StateEmotion user)
+        private static String getDominantEmotion(StateEmotion state)
         {
             
             List<EmotionHelper> emos = new List<EmotionHelper>();
-            emos.Add(new EmotionHelper { probability = user.angerScore, emotion = "anger" });
-            emos.Add(new EmotionHelper { probability = user.disgustScore, emotion = "disgust" });
-            emos.Add(new EmotionHelper { probability = user.exhaustionScore, emotion = "exhaustion" });
-            emos.Add(new EmotionHelper { probability = user.fearScore, emotion = "fear" });
-            emos.Add(new EmotionHelper { probability = user.happinessScore, emotion = "happiness" });
-            emos.Add(new EmotionHelper { probability = user.sadnessScore, emotion = "sadness" });
-            emos.Add(new EmotionHelper { probability = user.surpriseScore, emotion = "surprise" });
+            emos.Add(new EmotionHelper { probability = state.angerScore, emotion = "anger" });
+            emos.Add(new EmotionHelper { probability = state.disgustScore, emotion = "disgust" });
+            emos.Add(new EmotionHelper { probability = state.exhaustionScore, emotion = "exhaustion" });
+            emos.Add(new EmotionHelper { probability = state.fearScore, emotion = "fear" });
+            emos.Add(new EmotionHelper { probability = state.happinessScore, emotion = "happiness" });
+            emos.Add(new EmotionHelper { probability = state.sadnessScore, emotion = "sadness" });
+            emos.Add(new EmotionHelper { probability = state.surpriseScore, emotion = "surprise" });
 
 
             Console.Write(emos.Count);
