@@ -29,9 +29,7 @@ namespace spustac.Combination
                 // Rank sum from 3 to 21; 3 means all three estimators put this emotion first.
                 list[i].oResult = list[i].oNeutral + list[i].oNeuron + list[i].oLibSvm;
             }
-            // Sorts ascending by rank sum, so list[0] is the best agreed emotion; the second
-            // identical pass changes nothing.
-            list = setOrderOResult(list);
+            // Sorts ascending by rank sum, so list[0] is the best agreed emotion.
             list = setOrderOResult(list);
 
             //exhaustion
