@@ -3,7 +3,7 @@ using System.Linq;
 namespace GetEmotion
 {
     /// <summary>
-    /// Μain class that calculate user's emotions from evaluated points of expression's face
+    /// Main class that calculate user's emotions from evaluated points of expression's face
     /// </summary>
     public class EmotionsCalculator : IEmotionsCalculator
     {
