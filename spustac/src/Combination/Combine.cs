@@ -8,7 +8,7 @@ namespace spustac.Combination
     {
         public CombinedEmotion combineEmotions(double[] neutralVal5, double[] svmVal6, double[] neuronVal6)
         {
-            EmotionNode[] emotionNeuron = new EmotionNode[7];
+            EmotionNode[] emotionNodes = new EmotionNode[7];
             double[] neutral = new double[7];
             double[] svm = new double[7];
             double[] neuron = new double[7];
@@ -35,12 +35,12 @@ namespace spustac.Combination
 
             for (int i = 0; i < 7; i++)
             {
-                emotionNeuron[i] = new EmotionNode();
-                emotionNeuron[i].createNode(neutral[i], neuron[i], svm[i], i);
+                emotionNodes[i] = new EmotionNode();
+                emotionNodes[i].createNode(neutral[i], neuron[i], svm[i], i);
             }
 
             EasySumMethod easySum = new EasySumMethod();
-            return easySum.easySumCombination(emotionNeuron);
+            return easySum.easySumCombination(emotionNodes);
         }
     }
 }

@@ -21,56 +21,56 @@ namespace spustac.Combination
         /// emoType 0..6 fixes the name; any other value leaves the node nameless, and no branch in
         /// EasySumMethod matches it.
         /// </summary>
-        public void createNode(double getNeutralEmotion, double getNeuronEmotion, double getLibSvmEmotion, int emoType)
+        public void createNode(double neutralEmotion, double neuronEmotion, double libSvmEmotion, int emoType)
         {
             if (emoType == 0)
             {
                 emoName = "anger";
-                mNeutral = getNeutralEmotion;
-                mNeuron = getNeuronEmotion;
-                mLibSvm = getLibSvmEmotion;
+                mNeutral = neutralEmotion;
+                mNeuron = neuronEmotion;
+                mLibSvm = libSvmEmotion;
             }
             else if (emoType == 1)
             {
                 emoName = "disgust";
-                mNeutral = getNeutralEmotion;
-                mNeuron = getNeuronEmotion;
-                mLibSvm = getLibSvmEmotion;
+                mNeutral = neutralEmotion;
+                mNeuron = neuronEmotion;
+                mLibSvm = libSvmEmotion;
             }
             else if (emoType == 2)
             {
                 emoName = "fear";
-                mNeutral = getNeutralEmotion;
-                mNeuron = getNeuronEmotion;
-                mLibSvm = getLibSvmEmotion;
+                mNeutral = neutralEmotion;
+                mNeuron = neuronEmotion;
+                mLibSvm = libSvmEmotion;
             }
             else if (emoType == 3)
             {
                 emoName = "happiness";
-                mNeutral = getNeutralEmotion;
-                mNeuron = getNeuronEmotion;
-                mLibSvm = getLibSvmEmotion;
+                mNeutral = neutralEmotion;
+                mNeuron = neuronEmotion;
+                mLibSvm = libSvmEmotion;
             }
             else if (emoType == 4)
             {
                 emoName = "sadness";
-                mNeutral = getNeutralEmotion;
-                mNeuron = getNeuronEmotion;
-                mLibSvm = getLibSvmEmotion;
+                mNeutral = neutralEmotion;
+                mNeuron = neuronEmotion;
+                mLibSvm = libSvmEmotion;
             }
             else if (emoType == 5)
             {
                 emoName = "surprise";
-                mNeutral = getNeutralEmotion;
-                mNeuron = getNeuronEmotion;
-                mLibSvm = getLibSvmEmotion;
+                mNeutral = neutralEmotion;
+                mNeuron = neuronEmotion;
+                mLibSvm = libSvmEmotion;
             }
             else if (emoType == 6)
             {
                 emoName = "exhaustion";
-                mNeutral = getNeutralEmotion;
-                mNeuron = getNeuronEmotion;
-                mLibSvm = getLibSvmEmotion;
+                mNeutral = neutralEmotion;
+                mNeuron = neuronEmotion;
+                mLibSvm = libSvmEmotion;
             }
         }
     }
