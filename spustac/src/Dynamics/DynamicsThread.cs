@@ -64,7 +64,7 @@ namespace spustac.Dynamics
                         handler.writeEmotionSequence(user, sequences);
                     }
                 }
-                // get last processed combined emotion ID from database
+                // store the Id of the newest combined emotion read in this run
                 logger.Debug("Retrieving last processed combined emotion and inserting into database");
                 // The marker advances only after all users finish without error; if one throws,
                 // the catch skips the update and the next run reprocesses from the old marker.
